@@ -1,4 +1,4 @@
-using CaoProv.Google.CloudPubSub.Constant;
+using static CaoProv.Google.CloudPubSub.Constant;
 
 namespace GoogleCloudPubSub.Model
 {

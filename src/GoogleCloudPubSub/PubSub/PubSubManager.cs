@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using CaoProv.Google.CloudPubSub.Constant;
+using static CaoProv.Google.CloudPubSub.Constant;
 using GoogleCloudPubSub.Model;
 using GoogleCloudPubSub.Publish;
 using GoogleCloudPubSub.Subscribe;

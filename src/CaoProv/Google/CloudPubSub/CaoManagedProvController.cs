@@ -1,5 +1,5 @@
 using CAOPROVLib;
-using CaoProv.Google.CloudPubSub.Model;
+using static CaoProv.Google.CloudPubSub.Model;
 using Google.Api.Gax;
 using Google.Api.Gax.Grpc;
 using Google.Apis.Auth.OAuth2;
