@@ -61,8 +61,13 @@ namespace CaoProv.Google.CloudPubSub
                 // On success the message ID is raised as an Info event against the topic.
                 var sendMessage = await response.ConfigureAwait(false);
 
-                this._messageIdOnMessage.SetValue(sendMessage);
-                this._onMessage.Invoke(this._messageIdOnMessage);
+                // Sends that finish together share the reused event object, so each sets and
+                // raises it in turn.
+                lock (this._messageIdOnMessage)
+                {
+                    this._messageIdOnMessage.SetValue(sendMessage);
+                    this._onMessage.Invoke(this._messageIdOnMessage);
+                }
 
                 return sendMessage;
             }
