@@ -14,7 +14,7 @@ dotnet build stubs/PubSubStandIn -c Release -nologo -v q >&2
 rm -rf "$state"
 dotnet stubs/PubSubStandIn/bin/Release/net10.0/PubSubStandIn.dll --port "$port" --state "$state" --project demo \
     sub=topic oauth-sub=oauth-topic oauth-item-sub=oauth-topic oauth-event-sub=oauth-topic ack-sub=ack-topic \
-    grpc-sub=grpc-topic cross-sub=cross-topic > "$state.log" 2>&1 &
+    quiet-sub=quiet-topic grpc-sub=grpc-topic cross-sub=cross-topic cross-oauth-sub=cross-topic > "$state.log" 2>&1 &
 standin=$!
 trap 'kill $standin 2>/dev/null || true' EXIT
 for _ in $(seq 1 100); do

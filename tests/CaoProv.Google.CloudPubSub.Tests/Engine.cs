@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -74,6 +75,20 @@ namespace CaoProv.Google.CloudPubSub.Tests
                 Thread.Sleep(100);
             }
             Assert.True(condition());
+        }
+
+        /// <summary>
+        /// Reads a subscriber's Value until it has given count messages in all.
+        /// </summary>
+        public static List<string> ReadUntil(CaoManagedProvVariableBase subscriber, int count)
+        {
+            var received = new List<string>();
+            WaitFor(() =>
+            {
+                received.AddRange((List<string>)subscriber.Value);
+                return received.Count >= count;
+            });
+            return received;
         }
 
         public void Dispose()
