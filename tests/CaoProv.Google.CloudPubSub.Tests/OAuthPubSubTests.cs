@@ -42,6 +42,25 @@ namespace CaoProv.Google.CloudPubSub.Tests
         }
 
         [Fact]
+        public void QuickWritesRightAfterConnect_EachGetItsOwnMessageId()
+        {
+            using (var engine = Engine.Connect(1))
+            {
+                var publisher = engine.Controller.AddVariable("pub", "OperationMode=0,TopicId=topic");
+
+                for (int i = 0; i < 20; i++)
+                {
+                    publisher.Value = "quick " + i;
+                }
+
+                Engine.WaitFor(() => engine.Events.Count(e => e.Destination == "topic") >= 20);
+                Thread.Sleep(1000);
+                Assert.Empty(engine.Of("Error", "topic"));
+                Assert.Equal(20, engine.Of("Message ID", "topic").Select(e => e.Value).Distinct().Count());
+            }
+        }
+
+        [Fact]
         public void PulledMessage_IsAcknowledgedAndReleaseStopsPolling()
         {
             using (var engine = Engine.Connect(1))

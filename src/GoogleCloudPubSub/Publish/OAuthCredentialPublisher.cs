@@ -92,12 +92,11 @@ namespace GoogleCloudPubSub.Publish
 			// NullValueHandling.Ignore leaves unset fields such as attributes out of the request.
 			string requestJson = JsonConvert.SerializeObject(convertedMessage, this._jsonSerializerSettings);
 
-			//ヘッダーにOAuth認証情報を設定
-			this._httpClient.DefaultRequestHeaders.Remove("Authorization");
-			this._httpClient.DefaultRequestHeaders.Add("Authorization", value);
-
-			var content = new StringContent(requestJson, Encoding.UTF8, @"application/json");
-			HttpResponseMessage response = await this._httpClient.PostAsync(this._url, content, ct).ConfigureAwait(false);
+			//要求ごとのヘッダーにOAuth認証情報を設定
+			var request = new HttpRequestMessage(HttpMethod.Post, this._url);
+			request.Headers.Add("Authorization", value);
+			request.Content = new StringContent(requestJson, Encoding.UTF8, @"application/json");
+			HttpResponseMessage response = await this._httpClient.SendAsync(request, ct).ConfigureAwait(false);
 			response.EnsureSuccessStatusCode();
 
 			//要求送信。結果文字列（json形式）からmessageIdを取り出して返す
