@@ -75,7 +75,8 @@ namespace PubSubStandIn
     }
 
     /// <summary>
-    /// Checks the Bearer token and turns an unknown resource into NotFound.
+    /// Checks the Bearer token and turns an unknown resource into NotFound and an invalid request
+    /// into InvalidArgument.
     /// </summary>
     internal static class GrpcCall
     {
@@ -92,6 +93,10 @@ namespace PubSubStandIn
             catch (ResourceNotFoundException e)
             {
                 throw new RpcException(new Status(StatusCode.NotFound, e.Message));
+            }
+            catch (InvalidArgumentException e)
+            {
+                throw new RpcException(new Status(StatusCode.InvalidArgument, e.Message));
             }
         }
     }

@@ -14,6 +14,17 @@ namespace PubSubStandIn
     }
 
     /// <summary>
+    /// A publish request that the service refuses: a message with empty data and no attributes.
+    /// </summary>
+    public class InvalidArgumentException : Exception
+    {
+        public InvalidArgumentException(string message)
+            : base(message)
+        {
+        }
+    }
+
+    /// <summary>
     /// A message handed out by a pull, with the ack id that acknowledges it.
     /// </summary>
     public record PulledMessage(string AckId, string MessageId, byte[] Data, DateTime PublishTime);
@@ -63,6 +74,7 @@ namespace PubSubStandIn
 
         /// <summary>
         /// Gives each message a new id and a publish time and copies it to every subscription of the topic.
+        /// A request with an empty message is refused as a whole, since the provider sends no attributes.
         /// </summary>
         public List<string> Publish(string topic, IEnumerable<byte[]> messages)
         {
@@ -72,8 +84,13 @@ namespace PubSubStandIn
                 {
                     throw new ResourceNotFoundException(topic);
                 }
+                var list = messages.ToList();
+                if (list.Any(data => data.Length == 0))
+                {
+                    throw new InvalidArgumentException("A message in the publish request has empty data and no attributes.");
+                }
                 var ids = new List<string>();
-                foreach (var data in messages)
+                foreach (var data in list)
                 {
                     var message = new StoredMessage((++this._lastMessageId).ToString(), data, DateTime.UtcNow);
                     foreach (var subscription in subscriptions)

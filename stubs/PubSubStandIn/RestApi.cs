@@ -109,7 +109,7 @@ namespace PubSubStandIn
 
         /// <summary>
         /// Checks the Bearer token, runs the call on the JSON body and answers Google's error JSON
-        /// for an unknown resource.
+        /// for an unknown resource or an invalid request.
         /// </summary>
         private static async Task<IResult> CallAsync(HttpContext context, Func<JsonElement, object> call)
         {
@@ -125,6 +125,10 @@ namespace PubSubStandIn
             catch (ResourceNotFoundException e)
             {
                 return Error(StatusCodes.Status404NotFound, "NOT_FOUND", e.Message);
+            }
+            catch (InvalidArgumentException e)
+            {
+                return Error(StatusCodes.Status400BadRequest, "INVALID_ARGUMENT", e.Message);
             }
         }
 
