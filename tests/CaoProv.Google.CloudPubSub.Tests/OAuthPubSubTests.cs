@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -79,6 +80,29 @@ namespace CaoProv.Google.CloudPubSub.Tests
                 Engine.WaitFor(() => engine.Of("Message ID", "ack-topic").Length == 2);
                 Thread.Sleep(3000);
                 Assert.Single(engine.Of("Subscribe Message", "ack-sub"));
+            }
+        }
+
+        [Fact]
+        public void ProxyWithoutUri_PublishesThroughTheDefaultProxy()
+        {
+            // No system proxy applies to the scope address that the provider looks up, and
+            // Mono's handler takes its default proxy from https_proxy.
+            Environment.SetEnvironmentVariable("https_proxy", Engine.Proxy);
+            try
+            {
+                using (var engine = new Engine())
+                {
+                    engine.Controller.Connect("c", $"CredentialType=1,CredentialFile={Path.Combine(Engine.State, "oauth-client.json")},RefreshToken=any,ProjectId=demo,UseProxy=true");
+                    engine.Controller.AddVariable("pub", "OperationMode=0,TopicId=topic").Value = "default proxy";
+
+                    Engine.WaitFor(() => engine.Events.Any(e => e.Destination == "topic"));
+                    Assert.Single(engine.Of("Message ID", "topic"));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("https_proxy", null);
             }
         }
 

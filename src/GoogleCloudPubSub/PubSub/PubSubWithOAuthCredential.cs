@@ -96,8 +96,10 @@ namespace GoogleCloudPubSub.PubSub
 				//コードによるプロキシ設定
 				var webProxy = WebRequest.GetSystemWebProxy();
 				var googleApiUri = new Uri(GoogleApiUri);
-				// When no proxy applies, GetProxy returns the target URI itself, so that URI
-				// becomes the proxy value.
+				// When no system proxy applies, GetProxy would return the target URI itself, so the
+				// handler is left to its default proxy instead.
+				if (webProxy.IsBypassed(googleApiUri))
+					return;
 				proxyUri = webProxy.GetProxy(googleApiUri).AbsoluteUri;
 			}
 

@@ -72,6 +72,9 @@ namespace GoogleCloudPubSub.PubSub
 				var webProxy = WebRequest.GetSystemWebProxy();
 				// The system proxy is looked up for the Pub/Sub endpoint.
 				var googleApiUri = new Uri(GooglePubSubUri);
+				// When no system proxy applies, GetProxy would return the target URI itself.
+				if (webProxy.IsBypassed(googleApiUri))
+					return;
 				proxyUri = webProxy.GetProxy(googleApiUri).AbsoluteUri;
 			}
 
