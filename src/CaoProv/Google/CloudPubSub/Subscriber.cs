@@ -74,8 +74,8 @@ namespace CaoProv.Google.CloudPubSub
         /// <param name="ct">メッセージのポーリングループを止めるキャンセルトークン</param>
         internal async Task<bool> PollingMessageAsync(CancellationToken ct)
         {
-            // When cancellation is seen, the loop still makes one more pull. The ct passed to
-            // PullAsync and to Delay normally ends the loop by throwing instead.
+            // When cancellation is seen, the loop still makes one more pull. A pull that ct cuts
+            // short raises no event, and the Delay with ct normally ends the loop by throwing.
             bool loopFlag = true;
 
             while (loopFlag)
@@ -104,6 +104,11 @@ namespace CaoProv.Google.CloudPubSub
                             this.AddMessageCollection(tmpMessageList);
                             break;
                     }
+                }
+                catch (Exception) when (ct.IsCancellationRequested)
+                {
+                    // A pull cut short by the token that stops polling is no error.
+                    loopFlag = false;
                 }
                 catch (RpcException ex)
                 {
@@ -160,8 +165,10 @@ namespace CaoProv.Google.CloudPubSub
             // list and never blocks.
             while (0 < this._messageCollection.Count)
             {
-                this._messageCollection.TryTake(out var getMessage);
-                tmpGetMessageList.Add(getMessage);
+                if (this._messageCollection.TryTake(out var getMessage))
+                {
+                    tmpGetMessageList.Add(getMessage);
+                }
             }
 
             return tmpGetMessageList;
@@ -193,14 +200,17 @@ namespace CaoProv.Google.CloudPubSub
         private bool TryTakeAndAdd(string message)
         {
             //空きを作成する
-            this._messageCollection.TryTake(out var takeData);
-            // The evicted item is parsed to get its message ID, which assumes queued strings are
-            // in the format ConvertToSubscribeMessage reads.
-            var takeMessage = GoogleCloudPubSub.Model.PubSubMessageModel.ConvertToSubscribeMessage(takeData);
+            // GetValue may have emptied the queue since TryAdd failed; then nothing is evicted.
+            if (this._messageCollection.TryTake(out var takeData))
+            {
+                // The evicted item is parsed to get its message ID, which assumes queued strings
+                // are in the format ConvertToSubscribeMessage reads.
+                var takeMessage = GoogleCloudPubSub.Model.PubSubMessageModel.ConvertToSubscribeMessage(takeData);
 
-            //削除通知をだす
-            this._exceedOnMessage.SetValue(takeMessage.messageId);
-            this._onMessage.Invoke(_exceedOnMessage);
+                //削除通知をだす
+                this._exceedOnMessage.SetValue(takeMessage.messageId);
+                this._onMessage.Invoke(_exceedOnMessage);
+            }
 
             //要求にあった受信情報を格納する
             this._messageCollection.TryAdd(message);
