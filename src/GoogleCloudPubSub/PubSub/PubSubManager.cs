@@ -62,7 +62,7 @@ namespace GoogleCloudPubSub.PubSub
 		/// </summary>
 		/// <param name="topicId">トピックID</param>
 		/// <returns>Pubコマンドを操作するインスタンス<see cref="IPublisher"/></returns>
-		internal IPublisher CreatetPublisher(string topicId)
+		internal IPublisher CreatePublisher(string topicId)
 		{
 			// Every publisher uses the project ID fixed at construction.
 			return this._pubSub.CreatePublisher(this._projectId, topicId);
@@ -74,7 +74,7 @@ namespace GoogleCloudPubSub.PubSub
 		/// <param name="subscriptionId">サブスクリプションID</param>
 		/// <param name="maxMessage">PullAsyncの戻り値に含まれる最大メッセージ数</param>
 		/// <returns>Subコマンドを操作するインスタンス<see cref="ISubscriber"/></returns>
-		internal ISubscriber CrearteSubscriber(string subscriptionId, int maxMessage)
+		internal ISubscriber CreateSubscriber(string subscriptionId, int maxMessage)
 		{
 			return this._pubSub.CreateSubscriber(this._projectId, subscriptionId, maxMessage);
 		}

@@ -64,7 +64,7 @@ namespace CaoProv.Google.CloudPubSub
         {
             // Each call overwrites the stored publisher, so the field always refers to the most
             // recently created one.
-            this._publisher = this._pubSubManager.CreatetPublisher(variableOption.TopicId);
+            this._publisher = this._pubSubManager.CreatePublisher(variableOption.TopicId);
             return new Publisher(this._publisher, variableOption, this._onMessage);
         }
 
@@ -77,7 +77,7 @@ namespace CaoProv.Google.CloudPubSub
         {
             // MaxMessages sets how many messages a single pull may return; it is not the size of
             // the local queue.
-            this._subscriber = this._pubSubManager.CrearteSubscriber(variableOption.SubscriptionId, variableOption.MaxMessages);
+            this._subscriber = this._pubSubManager.CreateSubscriber(variableOption.SubscriptionId, variableOption.MaxMessages);
             return new Subscriber(this._subscriber, variableOption, this._onMessage);
         }
     }
