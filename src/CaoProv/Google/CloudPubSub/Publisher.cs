@@ -45,7 +45,7 @@ namespace CaoProv.Google.CloudPubSub
             var sendMessage = this._publisher.PublishDataAsync(data, ct);
             // The reporting task is deliberately discarded. Its exceptions go unobserved, and the
             // caller sees them through sendMessage instead.
-            _ = this.WriteResposeMessageAsync(sendMessage).ConfigureAwait(false);
+            _ = this.WriteResponseMessageAsync(sendMessage).ConfigureAwait(false);
             return sendMessage;
         }
 
@@ -54,7 +54,7 @@ namespace CaoProv.Google.CloudPubSub
         /// </summary>
         /// <param name="response">送信対象メッセージ</param>
         /// <returns>OnMessageへの送信内容</returns>
-        private async Task<string> WriteResposeMessageAsync(Task<string> response)
+        private async Task<string> WriteResponseMessageAsync(Task<string> response)
         {
             try
             {
@@ -81,8 +81,8 @@ namespace CaoProv.Google.CloudPubSub
             }
             catch (HttpRequestException ex)
             {
-                var ErrorMessage = new Model.ErrorOnMessageModel(ex, this._topicId);
-                this._onMessage.Invoke(ErrorMessage);
+                var errorMessage = new Model.ErrorOnMessageModel(ex, this._topicId);
+                this._onMessage.Invoke(errorMessage);
                 throw;
             }
             catch (Exception ex)
