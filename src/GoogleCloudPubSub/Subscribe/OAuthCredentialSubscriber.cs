@@ -50,7 +50,7 @@ namespace GoogleCloudPubSub.Subscribe
 		/// <summary>
 		/// サブスクライブメッセージのリストを保持する<see cref="List{T}"/>
 		/// </summary>
-		private readonly List<string> _recievedMessageList;
+		private readonly List<string> _receivedMessageList;
 		/// <summary>
 		/// 確認応答メッセージのリストを保持する<see cref="List{T}"/>
 		/// </summary>
@@ -89,7 +89,7 @@ namespace GoogleCloudPubSub.Subscribe
 
 			// The same list instances are reused across pulls, so a list returned by one PullAsync
 			// is cleared and refilled by the next call.
-			this._recievedMessageList = new List<string>();
+			this._receivedMessageList = new List<string>();
 			this._ackIdList = new List<string>();
 		}
 
@@ -109,7 +109,7 @@ namespace GoogleCloudPubSub.Subscribe
 		public async Task<List<string>> PullAsync(CancellationToken ct)
 		{
 			//受信したメッセージリストをクリア
-			this._recievedMessageList.Clear();
+			this._receivedMessageList.Clear();
 
 			//確認応答メッセージリストをクリア
 			this._ackIdList.Clear();
@@ -122,13 +122,13 @@ namespace GoogleCloudPubSub.Subscribe
 
 			// Returns the just-cleared empty list and skips the ack call.
 			if (subscribeMessages.receivedMessages == null)
-				return this._recievedMessageList;
+				return this._receivedMessageList;
 
 			foreach (var message in subscribeMessages.receivedMessages)
 			{
 				//メッセージデータ部をデコードしてjson文字列に変換する
 				var convertedMessage = PubSubMessageModel.ConvertToString(message.message);
-				this._recievedMessageList.Add(JsonConvert.SerializeObject(convertedMessage, this._jsonSerializerSettings));
+				this._receivedMessageList.Add(JsonConvert.SerializeObject(convertedMessage, this._jsonSerializerSettings));
 				// Ack IDs are collected in the same order as the messages, and one ack is sent for
 				// the whole batch.
 				this._ackIdList.Add(message.ackId);
@@ -139,7 +139,7 @@ namespace GoogleCloudPubSub.Subscribe
 			if (0 < this._ackIdList.Count)
 				await this.PostAckRequestAsync(this._ackIdList, ct).ConfigureAwait(false);
 
-			return this._recievedMessageList;
+			return this._receivedMessageList;
 		}
 
 		/// <summary>

@@ -33,7 +33,7 @@ namespace GoogleCloudPubSub.Subscribe
 		/// <summary>
 		/// サブスクライブメッセージのリストを保持する<see cref="List{T}"/>
 		/// </summary>
-		private readonly List<string> _recievedMessageList;
+		private readonly List<string> _receivedMessageList;
 		/// <summary>
 		/// 確認応答メッセージのリストを保持する<see cref="List{T}"/>
 		/// </summary>
@@ -64,7 +64,7 @@ namespace GoogleCloudPubSub.Subscribe
 
 			// These lists are reused across pulls; a list returned earlier is cleared by the next
 			// PullAsync call.
-			this._recievedMessageList = new List<string>();
+			this._receivedMessageList = new List<string>();
 			this._ackIdList = new List<string>();
 		}
 
@@ -76,7 +76,7 @@ namespace GoogleCloudPubSub.Subscribe
 		public async Task<List<string>> PullAsync(CancellationToken ct)
 		{
 			//受信したメッセージリストをクリア
-			this._recievedMessageList.Clear();
+			this._receivedMessageList.Clear();
 
 			//確認応答メッセージリストをクリア
 			this._ackIdList.Clear();
@@ -91,7 +91,7 @@ namespace GoogleCloudPubSub.Subscribe
 			{
 				//メッセージデータ部をデコードしてjson文字列に変換する
 				var convertedMessage = PubSubMessageModel.ConvertToString(message.message);
-				this._recievedMessageList.Add(JsonConvert.SerializeObject(convertedMessage, this._jsonSerializerSettings));
+				this._receivedMessageList.Add(JsonConvert.SerializeObject(convertedMessage, this._jsonSerializerSettings));
 				this._ackIdList.Add(message.ackId);
 			}
 
@@ -100,7 +100,7 @@ namespace GoogleCloudPubSub.Subscribe
 			if (0 < this._ackIdList.Count)
 				await this._client.AcknowledgeAsync(this._subscriptionName, this._ackIdList, ct).ConfigureAwait(false);
 
-			return this._recievedMessageList;
+			return this._receivedMessageList;
 		}
 	}
 }
