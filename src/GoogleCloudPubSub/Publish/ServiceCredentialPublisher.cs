@@ -44,12 +44,12 @@ namespace GoogleCloudPubSub.Publish
 
 			// PublishAsync takes no token, so cancellation is handled by the watcher task started
 			// next.
-			var responceTask = this._client.PublishAsync(pubsubMessage);
+			var responseTask = this._client.PublishAsync(pubsubMessage);
 			// The watcher runs without being awaited. If ct fires, it shuts down the client, which
 			// may make the awaited publish fail.
-			var checkCancelRequestedTask = CheckCancelRequestedAsync(responceTask, ct).ConfigureAwait(false);
+			_ = this.CheckCancelRequestedAsync(responseTask, ct).ConfigureAwait(false);
 
-			return await responceTask.ConfigureAwait(false);
+			return await responseTask.ConfigureAwait(false);
 		}
 
 		/// <summary>
