@@ -30,7 +30,7 @@ namespace GoogleCloudPubSub.Credential
 		/// Credentialから生成したUserCredential
 		/// （UserCredentialはOAuth認証情報から作成した認証情報）
 		/// </summary>
-		private Google.Apis.Auth.OAuth2.UserCredential _userCredential;
+		private UserCredential _userCredential;
 
 		/// <summary>
 		/// アクセストークン取得に使用する<see cref="System.Net.Http.HttpClient"/>
@@ -102,13 +102,13 @@ namespace GoogleCloudPubSub.Credential
 			}
 
 			//リフレッシュトークンを含めGoogleAuthorizationCodeFlowの中に入れられるようにする
-			var tokenresponse = new TokenResponse
+			var tokenResponse = new TokenResponse
 			{
 				RefreshToken = this._refreshToken
 			};
 
 			// The user key "user" names the entry in the data store.
-			var credential = new Google.Apis.Auth.OAuth2.UserCredential(flow, "user", tokenresponse);
+			var credential = new UserCredential(flow, "user", tokenResponse);
 
 			//関数内で内部的に変数を書き換えるのでawaitのみで
 
@@ -122,24 +122,24 @@ namespace GoogleCloudPubSub.Credential
 		/// リフレッシュトークンを用いてアクセストークンを取得してくる非同期操作
 		/// </summary>
 		/// <returns>アクセストークン</returns>
-		private async Task<string> GAccessToken(CancellationToken ct)
+		private async Task<string> RequestAccessTokenAsync(CancellationToken ct)
 		{
 			//認証用ファイルの情報を取り出す
-			var ouathInfo = GetOAuthCredentialInfo();
+			var oauthInfo = GetOAuthCredentialInfo();
 
 			var content = new FormUrlEncodedContent(new[]
 			{
 				new KeyValuePair<string, string>("refresh_token", this._refreshToken),
-				new KeyValuePair<string, string>("client_id", ouathInfo.installed.client_id),
-				new KeyValuePair<string, string>("client_secret", ouathInfo.installed.client_secret),
+				new KeyValuePair<string, string>("client_id", oauthInfo.installed.client_id),
+				new KeyValuePair<string, string>("client_secret", oauthInfo.installed.client_secret),
 				new KeyValuePair<string, string>("grant_type", "refresh_token")
 			});
 
-			HttpRequestMessage _postAccessToken = new HttpRequestMessage(HttpMethod.Post, @"https://oauth2.googleapis.com/token");
-			_postAccessToken.Content = content;
+			HttpRequestMessage postAccessToken = new HttpRequestMessage(HttpMethod.Post, @"https://oauth2.googleapis.com/token");
+			postAccessToken.Content = content;
 
 			//アクセストークン取得要求
-			HttpResponseMessage response = await this._httpClient.SendAsync(_postAccessToken, ct);
+			HttpResponseMessage response = await this._httpClient.SendAsync(postAccessToken, ct);
 			response.EnsureSuccessStatusCode();
 
 
@@ -161,24 +161,24 @@ namespace GoogleCloudPubSub.Credential
 		/// <returns>Credential情報</returns>
 		private OAuthCredentialFileModel GetOAuthCredentialInfo()
 		{
-			OAuthCredentialFileModel ouathInfo;
+			OAuthCredentialFileModel oauthInfo;
 
 			using (FileStream fileStream = new FileStream(_credentialFileInfo.FullName, FileMode.Open, FileAccess.Read))
 			using (StreamReader reader = new StreamReader(fileStream))
 			{
 				//クライアントIDやクライアントシークレットといった情報はファイルから取ってる。
-				ouathInfo = JsonConvert.DeserializeObject<OAuthCredentialFileModel>(reader.ReadToEnd());
+				oauthInfo = JsonConvert.DeserializeObject<OAuthCredentialFileModel>(reader.ReadToEnd());
 			}
 
 			// An empty file deserializes to null. The empty model then sends null client values,
 			// and the token endpoint rejects the request.
-			if (ouathInfo == null)
+			if (oauthInfo == null)
 			{
-				ouathInfo = new OAuthCredentialFileModel();
-				ouathInfo.installed = new Installed();
+				oauthInfo = new OAuthCredentialFileModel();
+				oauthInfo.installed = new Installed();
 			}
 
-			return ouathInfo;
+			return oauthInfo;
 		}
 
 		/// <summary>
@@ -187,13 +187,12 @@ namespace GoogleCloudPubSub.Credential
 		/// </summary>
 		/// <param name="ct">実行を中断するか確認するためのオブジェクト</param>
 		/// <returns>アクセストークン</returns>
-		internal async Task<string> _GetAccessTokenAsync(CancellationToken ct)
+		internal async Task<string> GetUserCredentialAccessTokenAsync(CancellationToken ct)
 		{
 			//ユーザー認証情報を一度だけ作成する（ファイルIOあるため）
 			if (this._userCredential == null)
 			{
-				UserCredential userCredential = await GetUserCredentialAsync(ct).ConfigureAwait(false);
-				this._userCredential = userCredential;
+				this._userCredential = await GetUserCredentialAsync(ct).ConfigureAwait(false);
 			}
 
 			// The library refreshes the token itself when it expires.
@@ -214,7 +213,7 @@ namespace GoogleCloudPubSub.Credential
 
 			//差が上限(アクセストークンの有効期限)を超えていたらアクセストークンを取りに行く
 			if (this._accessTokenExpireIn < diff_time.TotalSeconds)
-				this._accessToken = await this.GAccessToken(ct);
+				this._accessToken = await this.RequestAccessTokenAsync(ct);
 
 			return this._accessToken;
 		}
