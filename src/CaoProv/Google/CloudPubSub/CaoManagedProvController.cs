@@ -66,8 +66,8 @@ namespace CaoProv.Google.CloudPubSub
 
         private void InitializeSystemVariableMap()
         {
-            this.AddSystemVariable(ParentObjectType.Controller, "@VERSION");
-            this.AddSystemVariable(ParentObjectType.Controller, "@MAKER_NAME");
+            this.AddSystemVariable(ParentObjectType.Controller, CaoManagedProvVariable.VARIABLE_NAME_VERSION);
+            this.AddSystemVariable(ParentObjectType.Controller, CaoManagedProvVariable.VARIABLE_NAME_MAKER_NAME);
         }
 
         private void AddUserVariable(ParentObjectType type, string name)
@@ -80,13 +80,12 @@ namespace CaoProv.Google.CloudPubSub
         {
             try
             {
-                ParentObjectType controller = ParentObjectType.Controller;
                 // "*" is a wildcard: GetUserVariableInfo falls back to it, so any user variable
                 // name under the controller is accepted.
-                string[] textArray1 = new string[] { "*" };
-                foreach (string str in textArray1)
+                string[] names = new string[] { "*" };
+                foreach (string name in names)
                 {
-                    this.AddUserVariable(controller, str);
+                    this.AddUserVariable(ParentObjectType.Controller, name);
                 }
             }
             catch (Exception exception)
@@ -132,9 +131,9 @@ namespace CaoProv.Google.CloudPubSub
                     // The first token failure among the inner exceptions becomes an
                     // AuthenticationException carrying only its message. With none, the aggregate
                     // is rethrown unchanged.
-                    if (exception is global::Google.Apis.Auth.OAuth2.Responses.TokenResponseException)
+                    if (exception is TokenResponseException)
                     {
-                        throw new AuthenticationException(exception.Message); ;
+                        throw new AuthenticationException(exception.Message);
                     }
                 }
                 throw;
