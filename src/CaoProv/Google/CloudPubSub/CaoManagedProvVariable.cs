@@ -298,7 +298,7 @@ namespace CaoProv.Google.CloudPubSub
             // Names are compared upper-cased, so "@version" matches VARIABLE_NAME_VERSION as well.
             string name = key.Name.ToUpper();
             bool notImplemented = false;
-            object obj2 = null;
+            object value = null;
             switch (key.ParentObject)
             {
                 case ParentObjectType.Controller:
@@ -306,12 +306,12 @@ namespace CaoProv.Google.CloudPubSub
                     {
                         case CaoManagedProvVariable.VARIABLE_NAME_MAKER_NAME:
                             {
-                                obj2 = CaoManagedProvVariable.MakerName;
+                                value = CaoManagedProvVariable.MakerName;
                                 break;
                             }
                         case CaoManagedProvVariable.VARIABLE_NAME_VERSION:
                             {
-                                obj2 = CaoManagedProvVariable.Version;
+                                value = CaoManagedProvVariable.Version;
                                 break;
                             }
                         default:
@@ -354,7 +354,7 @@ namespace CaoProv.Google.CloudPubSub
                 throw new NotImplementedException();
             }
 
-            return obj2;
+            return value;
         }
 
         private object GetUserVariableValue()
@@ -364,7 +364,7 @@ namespace CaoProv.Google.CloudPubSub
             // name.
             string name = key.Name.ToUpper();
             bool notImplemented = false;
-            object obj2 = null;
+            object value = null;
             switch (key.ParentObject)
             {
                 case ParentObjectType.Controller:
@@ -374,7 +374,7 @@ namespace CaoProv.Google.CloudPubSub
                         if (_subscriber != null)
                         {
                             //コントローラ変数
-                            obj2 = _subscriber.GetValue();
+                            value = _subscriber.GetValue();
                         }
                         else
                         {
@@ -414,7 +414,7 @@ namespace CaoProv.Google.CloudPubSub
                 throw new NotImplementedException();
             }
 
-            return obj2;
+            return value;
         }
 
         /// <summary>
