@@ -147,7 +147,7 @@ namespace CaoProv.Google.CloudPubSub
             if (string.IsNullOrWhiteSpace(param))
             {
                 return Constant.VariableOptionConst.DefaultReceiveMessageType;
-            };
+            }
 
             if (!int.TryParse(param, out var tmpReceiveMessageType) & this.PubSubType == Constant.OperationModeEnum.Subscribe)
             {
