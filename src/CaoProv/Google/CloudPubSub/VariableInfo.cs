@@ -52,13 +52,13 @@ namespace CaoProv.Google.CloudPubSub
         public int CompareTo(SystemVariableInfo other)
         {
             // Sorts by parent type first, then by name with case ignored.
-            int num = this.ParentObject.CompareTo(other.ParentObject);
-            if (num == 0)
+            int result = this.ParentObject.CompareTo(other.ParentObject);
+            if (result == 0)
             {
-                num = this.Name.ToUpper().CompareTo(other.Name.ToUpper());
+                result = this.Name.ToUpper().CompareTo(other.Name.ToUpper());
             }
 
-            return num;
+            return result;
         }
 
     }
@@ -112,13 +112,13 @@ namespace CaoProv.Google.CloudPubSub
 
         public int CompareTo(UserVariableInfo other)
         {
-            int num = this.ParentObject.CompareTo(other.ParentObject);
-            if (num == 0)
+            int result = this.ParentObject.CompareTo(other.ParentObject);
+            if (result == 0)
             {
-                num = this.Name.ToUpper().CompareTo(other.Name.ToUpper());
+                result = this.Name.ToUpper().CompareTo(other.Name.ToUpper());
             }
 
-            return num;
+            return result;
         }
     }
 }
