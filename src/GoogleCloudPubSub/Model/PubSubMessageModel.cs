@@ -73,7 +73,7 @@ namespace GoogleCloudPubSub.Model
 			return JsonConvert.DeserializeObject<List<Receivedmessage>>(jsonString);
 		}
 
-		internal static List<Receivedmessage> ConvertToSubscribeMessages2(RepeatedField<Google.Cloud.PubSub.V1.ReceivedMessage> receivedMessages)
+		internal static List<Receivedmessage> ConvertToSubscribeMessagesWithReader(RepeatedField<Google.Cloud.PubSub.V1.ReceivedMessage> receivedMessages)
 		{
 			List<Receivedmessage> messages;
 
