@@ -205,7 +205,7 @@ namespace CaoProv.Google.CloudPubSub
             {
                 // The evicted item is parsed to get its message ID, which assumes queued strings
                 // are in the format ConvertToSubscribeMessage reads.
-                var takeMessage = GoogleCloudPubSub.Model.PubSubMessageModel.ConvertToSubscribeMessage(takeData);
+                var takeMessage = PubSubMessageModel.ConvertToSubscribeMessage(takeData);
 
                 //削除通知をだす
                 this._exceedOnMessage.SetValue(takeMessage.messageId);
